@@ -1,5 +1,6 @@
 using InviaFatturaTest.com.solutiondocondemand.testfe;
 using System;
+using System.Configuration;
 using System.Data.OleDb;
 using System.IO;
 using System.IO.Compression;
@@ -34,7 +35,7 @@ namespace InviaFatturaTest
                 // throws.
                 string path =pathdoc.Remove(pathdoc.LastIndexOf('\\'))+"\\";
 
-                string url ="https://testfe.solutiondocondemand.com/SolutionDOC_Hub.asmx";
+                string url = ConfigurationManager.AppSettings["urlHub"];
                 UniTestDev test = new UniTestDev(codicecliente, passwd, url);
 
                 // The hub gives the zip name; the same name is used locally, on upload and on
@@ -69,7 +70,7 @@ namespace InviaFatturaTest
                 string stringasql= args[4];
                 //-------------------------------------------------
 
-                string url ="https://testfe.solutiondocondemand.com/SolutionDOC_Hub.asmx";
+                string url = ConfigurationManager.AppSettings["urlHub"];
                 UniTestDev test = new UniTestDev(codicecliente, passwd, url);
 
                 test.GetElectronicInvoice(idsdi, connectiondb, stringasql);
@@ -89,7 +90,7 @@ namespace InviaFatturaTest
                 string stringasql2="select  idsdi  from "+tab+" where idsdi > 0";
 
                 //prendo gli idsdi dalla tabella e rilancio GetElectronicInvoice for each
-                string url ="https://testfe.solutiondocondemand.com/SolutionDOC_Hub.asmx";
+                string url = ConfigurationManager.AppSettings["urlHub"];
 
                 //-------------------
 

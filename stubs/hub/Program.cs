@@ -55,7 +55,11 @@ public class Hub
             string tipo = "RC";
             try
             {
-                using var zip = new ZipArchive(new MemoryStream(file[invoice.Filename].ToArray()));
+                byte[] dati = file[invoice.Filename].ToArray();
+                // An intact zip, written in one go, ends with its 22-byte end of central directory.
+                if (dati.Length < 22 || BitConverter.ToUInt32(dati, dati.Length - 22) != 0x06054b50)
+                    throw new InvalidDataException("the zip does not end with its central directory");
+                using var zip = new ZipArchive(new MemoryStream(dati));
                 if (zip.Entries.Count == 0)
                     throw new InvalidDataException("the zip has no entries");
                 foreach (ZipArchiveEntry voce in zip.Entries)

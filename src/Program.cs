@@ -113,7 +113,15 @@ namespace InviaFatturaTest
                             long idsdi = Convert.ToInt64(rdr["IDSDI"]);
                             // Each update opens its own second connection while this reader is
                             // still open on the first.
-                            test.GetElectronicInvoice(idsdi, connectiondb, stringasql.Replace("@", idsdi.ToString()));
+                            // A failed row is reported with its own error and the loop goes on.
+                            try
+                            {
+                                test.GetElectronicInvoice(idsdi, connectiondb, stringasql.Replace("@", idsdi.ToString()));
+                            }
+                            catch (Exception ex)
+                            {
+                                MessageBox.Show("Errore IdSdi[" + idsdi + "]: " + ex.Message);
+                            }
  
                         }
                         con.Close();

@@ -243,10 +243,11 @@ namespace InviaFatturaTest
                     }
                     catch
                     {
-                        // Database errors are shown and not rethrown, so the caller sees success
-                        // even when the row was never updated.
+                        // Database errors are shown, then rethrown, so the caller does not see
+                        // success when the row was never updated.
                         string mexERR = "Errore stringa Database: query=" + query + "--- conn=" + conn;
                         MessageBox.Show(mexERR);
+                        throw;
                     }            
                     
                     
@@ -332,6 +333,7 @@ namespace InviaFatturaTest
                     {
                         string mexERR = "Errore stringa Database: query="+query + "--- conn=" + conn;
                         MessageBox.Show(mexERR);
+                        throw;
                     }
 
                     msg = string.Format("IdSdi[{0}] Data[{1}]", ret.IdSdi, ret.DateSdi);

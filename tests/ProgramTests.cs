@@ -112,14 +112,23 @@ namespace InviaFatturaTest.Tests
         [Fact]
         public void QuattroArgomentiAggiornanoOgniRigaInviata()
         {
-            Invia(1, Xml);
-            Invia(2, Encoding.UTF8.GetBytes("non xml"));
+            Sql("update fatture set idsdi = $id where id = 1", 999999999);
+            Invia(2, Xml);
+            Invia(3, Encoding.UTF8.GetBytes("non xml"));
 
             Main("CLIENTE", "segreta", conn, "fatture");
 
-            Assert.Equal("RC", Sql("select esitosdi from fatture where id = $id", 1));
-            Assert.Equal("NS", Sql("select esitosdi from fatture where id = $id", 2));
-            Assert.Equal(DBNull.Value, Sql("select esitosdi from fatture where id = $id", 3));
+            Assert.Equal(DBNull.Value, Sql("select esitosdi from fatture where id = $id", 1));
+            Assert.Equal("RC", Sql("select esitosdi from fatture where id = $id", 2));
+            Assert.Equal("NS", Sql("select esitosdi from fatture where id = $id", 3));
+        }
+
+        [Fact]
+        public void UnIdSdiNonScrittoNonPassaPerUnSuccesso()
+        {
+            File.WriteAllBytes(cartella + "fattura.xml", Xml);
+
+            Assert.ThrowsAny<Exception>(() => Main("CLIENTE", "segreta", cartella, conn, cartella.TrimEnd('/') + "\\fattura.xml", "update+nonesiste+set+idsdi=#+where+id=1"));
         }
 
         [Fact]

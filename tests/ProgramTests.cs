@@ -84,10 +84,10 @@ namespace InviaFatturaTest.Tests
             test.SendElectronicInvoice("ITCLIENTE_mai.zip", (string)AppDomain.CurrentDomain.GetData("conn"), "update+fatture+set+idsdi=#+where+id=1");
         }
 
-        private long Invia(int id, byte[] documento)
+        private long Invia(int id, byte[] documento, string tabella = "fatture")
         {
             File.WriteAllBytes(cartella + "fattura.xml", documento);
-            Main("CLIENTE", "segreta", cartella, conn, cartella.TrimEnd('/') + "\\fattura.xml", "update+fatture+set+idsdi=#+where+id=" + id);
+            Main("CLIENTE", "segreta", cartella, conn, cartella.TrimEnd('/') + "\\fattura.xml", "update+" + tabella + "+set+idsdi=#+where+id=" + id);
             return (long)Sql("select idsdi from fatture where id = $id", id);
         }
 
@@ -126,9 +126,7 @@ namespace InviaFatturaTest.Tests
         [Fact]
         public void UnIdSdiNonScrittoNonPassaPerUnSuccesso()
         {
-            File.WriteAllBytes(cartella + "fattura.xml", Xml);
-
-            Assert.ThrowsAny<Exception>(() => Main("CLIENTE", "segreta", cartella, conn, cartella.TrimEnd('/') + "\\fattura.xml", "update+nonesiste+set+idsdi=#+where+id=1"));
+            Assert.ThrowsAny<Exception>(() => Invia(1, Xml, "nonesiste"));
         }
 
         [Fact]

@@ -282,7 +282,7 @@ namespace InviaFatturaTest
                 auth.CustomerCode = codiceCliente;
                 auth.Password = password;
 
-                SendInvoice creneFattura = new SendInvoice()
+                SendInvoice invioFattura = new SendInvoice()
                 {
                     Filename = filename,
                     ToSign = true,
@@ -299,7 +299,7 @@ namespace InviaFatturaTest
                     }
                 };
               
-                SendInvoiceResponse ret = hub.SendElectronicInvoice(auth, creneFattura);
+                SendInvoiceResponse ret = hub.SendElectronicInvoice(auth, invioFattura);
 
                 string msg = string.Empty;
 

@@ -35,8 +35,7 @@ namespace InviaFatturaTest
         {
             try
             {
-                string nomefile = hub.GetNomeFileZipFatturaPA(this.codiceCliente, this.password);
-                return nomefile;
+                return hub.GetNomeFileZipFatturaPA(this.codiceCliente, this.password);
             }
             catch (Exception ex)
             {
@@ -187,8 +186,6 @@ namespace InviaFatturaTest
         {
             try
             {
-                long idSdi = idsdi;
-
                 Auth auth = new Auth()
                 {
                     CustomerCode = codiceCliente,
@@ -197,13 +194,11 @@ namespace InviaFatturaTest
 
                 ElectronicInvoiceOutcomeFilter filter = new ElectronicInvoiceOutcomeFilter()
                 {
-                    IdSdi = idSdi,
+                    IdSdi = idsdi,
                     DataFullOutcomes = true // false per avere i dati riassuntivi dell'esito
                 };
 
                 ElectronicInvoiceOutcomeResponse ret = hub.GetElectronicInvoiceOutcomes(auth, filter);
-
-                string msg = String.Empty;
 
                 if (ret.ResultCode == ResultCode.Success)
                 {
@@ -254,7 +249,7 @@ namespace InviaFatturaTest
                 }
                 else
                 {
-                    throw new Exception(string.Join(", ", new string[]{ret.ResultMessage}));
+                    throw new Exception(string.Join(", ", ret.ResultMessage));
                 }
             }
             catch (Exception ex)
@@ -276,15 +271,13 @@ namespace InviaFatturaTest
         {
             try
             {
-                string filename = nomeFile;
-             
                 Auth auth = new Auth();
                 auth.CustomerCode = codiceCliente;
                 auth.Password = password;
 
                 SendInvoice invioFattura = new SendInvoice()
                 {
-                    Filename = filename,
+                    Filename = nomeFile,
                     ToSign = true,
                     paramInfo = new Info()
                     {
